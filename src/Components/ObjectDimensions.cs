@@ -1,0 +1,12 @@
+namespace CubeTest.Components
+{
+	/// <summary>
+	/// Shape variant of a stage object relative to its normal size.
+	/// </summary>
+	public enum ObjectDimensions
+	{
+		Normal,
+		Wide,
+		Tall
+	}
+}
