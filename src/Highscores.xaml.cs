@@ -112,8 +112,6 @@ namespace CubeTest
 
         public void CreateCell(bool header, int x, int y, Brush background, Thickness borderThickness, string content, FontWeight weight, Brush foreground, bool selected)
         {
-            // The border is positioned in the grid but never added to it, so only the text
-            // appears.
             Border border = new Border { BorderThickness = borderThickness, BorderBrush = new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), Background = background, HorizontalAlignment = HorizontalAlignment.Stretch, VerticalAlignment = VerticalAlignment.Stretch };
 
             var text = new TextBlock { 
@@ -140,10 +138,12 @@ namespace CubeTest
 
             if (header == true)
             {
+                Header.Children.Add(border);
                 Header.Children.Add(text);
             }
             else
             {
+                Items.Children.Add(border);
                 Items.Children.Add(text);
             }
 

@@ -1836,7 +1836,7 @@ namespace CubeTest.Components
         }
 
         /// <summary>
-        /// Integrates every body for one sub-step. Spring forces are applied only on levels 4 and
+        /// Integrates every body for one sub-step. Spring forces are applied on levels 0, 4 and
         /// 7, after integration, so the force takes effect on the next sub-step.
         /// </summary>
         public void UpdateObjects(double duration)
@@ -1862,6 +1862,10 @@ namespace CubeTest.Components
             switch (_level)
             {
                 case 0:
+                    for (int i = 0; i < 9; i++)
+                    {
+                        _springs[i].UpdateForce(_cubes[i + 9].Body, duration);
+                    }
                     break;
                 
                 case 4:
