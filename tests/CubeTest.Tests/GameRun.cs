@@ -34,7 +34,12 @@ namespace CubeTest.Tests
 			{
 				File.Delete(Settings);
 			}
+			// A new page load starts the game's static state afresh.
 			Common.Username = string.Empty;
+			Stage.IsBulletTime = false;
+			Stage.BulletTimeHasRun = false;
+			Stage.SimulationSpeed = 1;
+			typeof(Stage).GetField("_simulationSpeedDir", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0.0);
 			this.Site = site ?? new ScoreSite();
 			Dictionary<string, string> initParams = new Dictionary<string, string>();
 			if (user != null)
@@ -105,6 +110,15 @@ namespace CubeTest.Tests
 		}
 
 		/// <summary>
+		/// Throws at the world point and plays the shot out until the page's dialog shows.
+		/// </summary>
+		public void Shoot(double x, double y, double z)
+		{
+			this.PressAt(x, y, z);
+			Assert.True(FramesUntil(() => this.Shows("levelBrief"), 1500), "the shot never ended");
+		}
+
+		/// <summary>
 		/// Runs frames until the condition holds; false if it never does.
 		/// </summary>
 		public static bool FramesUntil(Func<bool> condition, int limit)
@@ -146,6 +160,15 @@ namespace CubeTest.Tests
 				{ "username", user }, { "gamePageID", "489" }, { "score", score.ToString() }, { "key", key.ToString() }, { "level", level.ToString() }
 			});
 			Client.PostAsync(new Uri(site.Address, "game-actions/RegisterHighscore"), form).Result.EnsureSuccessStatusCode();
+		}
+
+		/// <summary>
+		/// Asks the site for one of its lists, as the page asks for it.
+		/// </summary>
+		public static string Fetch(ScoreSite site, string list)
+		{
+			FormUrlEncodedContent form = new FormUrlEncodedContent(new Dictionary<string, string> { { "gamePageID", "489" }, { "level", "-1" } });
+			return Client.PostAsync(new Uri(site.Address, "game-actions/" + list), form).Result.Content.ReadAsStringAsync().Result;
 		}
 
 		public void Dispose()

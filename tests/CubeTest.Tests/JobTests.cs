@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using CubeTest.Components;
 using GameSite;
 using Tornado;
@@ -129,6 +130,134 @@ namespace CubeTest.Tests
 				run.PressAt(0, 28, 0);
 				Assert.Single(run.Projectiles);
 				Assert.Equal(2, Common.Shots);
+			}
+		}
+
+		[Fact]
+		public void ShotPlaysOutToPointsLightsTheMarkerAndPowerUpsChangeTheWeapon()
+		{
+			using (GameRun run = new GameRun())
+			{
+				run.Begin(1);
+				run.PressAt(0, 42, 0);
+				Assert.True(GameRun.FramesUntil(() => Stage.IsBulletTime, 100));
+				Assert.True(GameRun.FramesUntil(() => run.Shows("currentPoints"), 600));
+				Assert.Matches(@"^\+\d+/\d+ pts$", run.Text("currentPoints"));
+				Assert.All(run.Cubes, c => Assert.False(c.Body.IsAwake));
+				Assert.True(Common.Score > 0);
+				Assert.Equal(Common.Score.ToString().PadLeft(6, '0'), run.Text("totalScore"));
+
+				Assert.True(GameRun.FramesUntil(() => run.Shows("levelBrief"), 100));
+				Face marker = ((List<Face>)GameRun.Field(run.World, "_misc"))[0];
+				Assert.True(marker.IsHighlighted);
+				Assert.Equal("images/landSuccessMarker.png", ((BitmapImage)((Image)marker.Content).Source).UriSource.ToString());
+			}
+			using (GameRun run = new GameRun())
+			{
+				run.Begin(3);
+				run.PressAt(0, 50, 30);
+				Assert.True(GameRun.FramesUntil(() => Common.Shots == 4, 200));
+				Assert.Equal("x4", run.Text("remainingShots"));
+				Assert.Equal("images/ball2.png", ((BitmapImage)run.Find<Image>("currentWeapon").Source).UriSource.ToString());
+			}
+		}
+
+		[Fact]
+		public void LevelEndsCompleteWithProgressStoredOrFailedWhenShotsRunOut()
+		{
+			using (GameRun run = new GameRun())
+			{
+				run.Begin(1);
+				run.Shoot(0, 42, 0);
+				Assert.StartsWith("Well done, you completed the level with a score of " + Common.Score.ToString().PadLeft(6, '0'), run.Text("levelDescription"));
+				Assert.True(run.Shows("nextLevel"));
+				Assert.True(run.Shows("retryLevel"));
+				Assert.Equal(true, StorageHandler.Get("LevelSelect_1"));
+			}
+			using (GameRun run = new GameRun())
+			{
+				run.Begin(5);
+				run.Shoot(-60, 10, 0);
+				Assert.StartsWith("Oh, too bad you failed this level.", run.Text("levelDescription"));
+				Assert.True(run.Shows("retryAfterFailLevel"));
+				Assert.True(run.Shows("quitLevel"));
+				Assert.False(run.Shows("nextLevel"));
+				Assert.Null(StorageHandler.Get("LevelSelect_5"));
+			}
+		}
+
+		[Fact]
+		public void RetryReplaysBackwardsAndResetsNextGoesOnAndTheLastLevelEndsTheGame()
+		{
+			using (GameRun run = new GameRun())
+			{
+				run.Begin(5);
+				run.Shoot(0, 38, -10);
+				Box top = run.Cubes[3];
+				GameWorld played = run.World;
+				Assert.True(top.Transformation.OffsetY < 10);
+				run.Click("retryAfterFailLevel");
+				Assert.True(GameRun.FramesUntil(() => top.Transformation.OffsetY > 20, 300));
+				Assert.Same(played, run.World);
+				Assert.True(GameRun.FramesUntil(() => run.World != played, 600));
+				Assert.Equal(1, Common.Shots);
+				Assert.Equal(28, run.Cubes[3].Body.Position.Y);
+				Assert.Equal(0, Common.Score);
+				Plugin.Frames(30);
+				Assert.False(run.Shows("levelBrief"));
+			}
+			using (GameRun run = new GameRun())
+			{
+				run.Begin(1);
+				run.Shoot(0, 42, 0);
+				run.Click("nextLevel");
+				Plugin.Frames(30);
+				Assert.Equal("Level 2 - Double Trouble", run.Text("levelName"));
+				Assert.True(run.Shows("beginGame"));
+				Assert.Equal(2, run.World.LevelNo);
+
+				GameRun.Call(run.Page, "_world_LevelComplete", run.World, EventArgs.Empty);
+				GameRun.SetField(run.Page, "_levelNo", 15);
+				run.Click("nextLevel");
+				Assert.StartsWith("Congratulations you have completed all the levels", run.Text("levelDescription"));
+				run.Click("closeDialog");
+				Assert.True(run.Shows("GameFront"));
+			}
+		}
+
+		[Fact]
+		public void ScoresComeFromTheSiteAndANewScoreIsSentAndShown()
+		{
+			ScoreSite site = new ScoreSite();
+			GameRun.Seed(site, "bob", 2, 2500);
+			using (GameRun run = new GameRun("alex", site: site))
+			{
+				Dictionary<HighscoreType, List<Highscore>> lists = (Dictionary<HighscoreType, List<Highscore>>)GameRun.Field(run.Page, "_highscores");
+				Assert.True(Plugin.WaitUntil(() => lists.Count == 3 && lists[HighscoreType.LevelBest].Count == 15 && lists[HighscoreType.UserBest].Count == 15, TimeSpan.FromSeconds(10)));
+				run.Click("startGame");
+				run.Click("LevelSelect_2");
+				Assert.Equal("002500", run.Text("levelBest"));
+				Assert.Equal("bob", run.Text("levelBestBy"));
+				Assert.True(Plugin.WaitUntil(() => site.GamePlays == 1, TimeSpan.FromSeconds(10)));
+				run.Click("cancelGame");
+
+				run.Begin(1);
+				run.Shoot(0, 42, 0);
+				Assert.Equal("Your score has been submitted.", run.Text("levelDescription2"));
+				Assert.Equal(Common.Score.ToString().PadLeft(6, '0'), run.Text("levelBest"));
+				Assert.Equal("alex", run.Text("levelBestBy"));
+				Assert.True(Plugin.WaitUntil(() => lists[HighscoreType.BestOfTotal].Any(h => h.Username == "alex" && h.Score == Common.Score), TimeSpan.FromSeconds(10)));
+				Grid rows = (Grid)((Highscores)run.Find<Border>("highscoresTableContainer").Child).FindName("Items");
+				Assert.Contains(rows.Children, c => c is TextBlock && ((TextBlock)c).Text == "alex");
+			}
+			using (GameRun run = new GameRun(null))
+			{
+				Assert.Equal("Guest", run.Text("userLogin"));
+				run.Begin(1);
+				run.Shoot(0, 42, 0);
+				Assert.Equal("Please login to save your scores.", run.Text("levelDescription2"));
+				Assert.Equal(1, run.Site.GamePlays);
+				Assert.DoesNotContain("<s ", GameRun.Fetch(run.Site, "TotalScores"));
 			}
 		}
 

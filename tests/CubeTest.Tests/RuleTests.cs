@@ -64,6 +64,88 @@ namespace CubeTest.Tests
 		}
 
 		[Fact]
+		public void WinRulesOfTheLevels()
+		{
+			using (GameRun run = new GameRun())
+			{
+				// A smiley crate on its marker.
+				Assert.False(Wins(run, 1, cubes => { }));
+				Assert.True(Wins(run, 1, cubes => cubes[9].Body.Position = new Vector3(0, 4, 28)));
+				Assert.False(Wins(run, 1, cubes => cubes[9].Body.Position = new Vector3(0, 12, 28)));
+
+				// Beyond the line, with its whole body.
+				Assert.True(Wins(run, 12, cubes => cubes[2].Body.Position = new Vector3(0, 4, 59)));
+				Assert.False(Wins(run, 12, cubes => cubes[2].Body.Position = new Vector3(0, 4, 57)));
+
+				// Crates that must stay while those above them go.
+				Assert.False(Wins(run, 6, cubes => { }));
+				Assert.True(Wins(run, 6, cubes => { cubes[2].Body.Position.Z = 8; cubes[5].Body.Position.Z = 8; cubes[8].Body.Position.Z = 8; }));
+				Assert.False(Wins(run, 6, cubes => { cubes[2].Body.Position.Z = 8; cubes[5].Body.Position.Z = 8; cubes[8].Body.Position.Z = 8; cubes[4].Body.Position.Y = 4; }));
+
+				// A score threshold, judged after the last shot.
+				Assert.True(Wins(run, 14, cubes => { Common.Shots = 0; Common.Score = 38000; }));
+				Assert.False(Wins(run, 14, cubes => { Common.Shots = 1; Common.Score = 38000; }));
+				Assert.False(Wins(run, 14, cubes => { Common.Shots = 0; Common.Score = 37999; }));
+
+				// Five spins of the crate: each whole turn of accumulated rotation counts once.
+				Assert.True(Wins(run, 13, cubes => Spin(run, cubes[2], 5)));
+				Assert.False(Wins(run, 13, cubes => Spin(run, cubes[2], 4)));
+				Assert.Equal(4, run.Cubes[2].Revolutions);
+				Assert.Equal(60, run.Cubes[2].Body.AccumulatedRotation.Y, 6);
+			}
+		}
+
+		[Fact]
+		public void PointsCountDistanceAndTurnsAndSmallMovesAddUp()
+		{
+			using (GameRun run = new GameRun())
+			{
+				Ready(run, 1);
+				List<Box> cubes = run.Cubes;
+				cubes[9].Body.Position = new Vector3(0, 28, 10);
+				cubes[5].Body.Position = new Vector3(0, 12, 1.5);
+				cubes[6].Revolutions = 2;
+				Common.Score = 100;
+
+				Assert.Equal(1200, (int)GameRun.Call(run.World, "CalculatePoints"));
+				Assert.Equal(100 + 1200 + 400, Common.Score);
+				Assert.Equal("+1200/400 pts", run.Text("currentPoints"));
+				Assert.Equal(0, cubes[6].Revolutions);
+
+				cubes[5].Body.Position = new Vector3(0, 12, 2.5);
+				Assert.Equal(75, (int)GameRun.Call(run.World, "CalculatePoints"));
+			}
+		}
+
+		/// <summary>
+		/// Builds the level as the page does and checks its win rule once the shot is counted.
+		/// </summary>
+		private static bool Wins(GameRun run, int level, Action<List<Box>> arrange)
+		{
+			Ready(run, level);
+			arrange(run.Cubes);
+			bool won = false;
+			run.World.LevelComplete += (s, e) => won = true;
+			GameRun.Call(run.World, "MoveComplete");
+			return won;
+		}
+
+		private static void Ready(GameRun run, int level)
+		{
+			GameRun.SetField(run.Page, "_levelNo", level);
+			GameRun.Call(run.Page, "Setup");
+		}
+
+		private static void Spin(GameRun run, Box crate, int turns)
+		{
+			for (int i = 0; i < turns; i++)
+			{
+				crate.Body.AccumulatedRotation.Y = 1500;
+				GameRun.Call(run.World, "CheckVelocityChanges");
+			}
+		}
+
+		[Fact]
 		public void RecorderReplaysBackwardsThreeFramesAnUpdate()
 		{
 			Box box = ObjectFactory.CreateCrate(new Vector3(0, 4, 0), 8, TextureFactory.Crate);
