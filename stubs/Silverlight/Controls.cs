@@ -6,13 +6,6 @@ using System.Windows.Media;
 
 namespace System.Windows.Controls
 {
-	/// <summary>Direction a StackPanel stacks in.</summary>
-	public enum Orientation
-	{
-		Vertical,
-		Horizontal
-	}
-
 	/// <summary>The children of a panel; adding sets each child's parent.</summary>
 	public class UIElementCollection : Collection<UIElement>
 	{
@@ -107,7 +100,6 @@ namespace System.Windows.Controls
 	/// <summary>A panel stacking children.</summary>
 	public class StackPanel : Panel
 	{
-		public Orientation Orientation { get; set; }
 	}
 
 	/// <summary>A row of a Grid.</summary>
@@ -127,7 +119,6 @@ namespace System.Windows.Controls
 	{
 		public List<RowDefinition> RowDefinitions { get; } = new List<RowDefinition>();
 		public List<ColumnDefinition> ColumnDefinitions { get; } = new List<ColumnDefinition>();
-		public bool ShowGridLines { get; set; }
 
 		public static int GetRow(FrameworkElement element)
 		{
@@ -192,7 +183,6 @@ namespace System.Windows.Controls
 		public FontFamily FontFamily { get; set; }
 		public FontWeight FontWeight { get; set; } = FontWeights.Normal;
 		public TextAlignment TextAlignment { get; set; } = TextAlignment.Left;
-		public TextWrapping TextWrapping { get; set; } = TextWrapping.NoWrap;
 
 		/// <summary>A rough size for the text: no fonts are measured here.</summary>
 		internal override Size Measure()
@@ -217,7 +207,6 @@ namespace System.Windows.Controls
 		public Brush Foreground { get; set; }
 		public Brush BorderBrush { get; set; }
 		public Thickness BorderThickness { get; set; }
-		public Thickness Padding { get; set; }
 		public double FontSize { get; set; } = 11;
 		public FontFamily FontFamily { get; set; }
 		public FontWeight FontWeight { get; set; } = FontWeights.Normal;

@@ -47,7 +47,6 @@ namespace System.Windows
 
 		public Visibility Visibility { get; set; }
 		public double Opacity { get; set; } = 1.0;
-		public bool IsHitTestVisible { get; set; } = true;
 		public CacheMode CacheMode { get; set; }
 		public Projection Projection { get; set; }
 		public Transform RenderTransform { get; set; }

@@ -54,26 +54,6 @@ namespace System.Windows.Media.Media3D
 		public double OffsetZ { get; set; }
 		public double M44 { get => this._m44 + 1; set => this._m44 = value - 1; }
 
-		public bool IsIdentity
-		{
-			get
-			{
-				return this._m11 == 0 && this.M12 == 0 && this.M13 == 0 && this.M14 == 0
-					&& this.M21 == 0 && this._m22 == 0 && this.M23 == 0 && this.M24 == 0
-					&& this.M31 == 0 && this.M32 == 0 && this._m33 == 0 && this.M34 == 0
-					&& this.OffsetX == 0 && this.OffsetY == 0 && this.OffsetZ == 0 && this._m44 == 0;
-			}
-		}
-
-		public bool HasInverse
-		{
-			get
-			{
-				double[] inverse;
-				return Inverse(this.ToArray(), out inverse);
-			}
-		}
-
 		/// <summary>Replaces this matrix with its inverse; throws if it has none.</summary>
 		public void Invert()
 		{

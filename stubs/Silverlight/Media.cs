@@ -31,12 +31,6 @@ namespace System.Windows.Media
 	{
 		public static Color Black => Color.FromArgb(255, 0, 0, 0);
 		public static Color White => Color.FromArgb(255, 255, 255, 255);
-		public static Color Transparent => Color.FromArgb(0, 255, 255, 255);
-		public static Color Red => Color.FromArgb(255, 255, 0, 0);
-		public static Color Green => Color.FromArgb(255, 0, 128, 0);
-		public static Color Blue => Color.FromArgb(255, 0, 0, 255);
-		public static Color Yellow => Color.FromArgb(255, 255, 255, 0);
-		public static Color Gray => Color.FromArgb(255, 128, 128, 128);
 	}
 
 	/// <summary>Paint for fills, strokes and text.</summary>
@@ -102,8 +96,6 @@ namespace System.Windows.Media
 	{
 		public double ScaleX { get; set; } = 1.0;
 		public double ScaleY { get; set; } = 1.0;
-		public double CenterX { get; set; }
-		public double CenterY { get; set; }
 	}
 
 	/// <summary>A shape used for clipping.</summary>

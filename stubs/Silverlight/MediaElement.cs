@@ -79,14 +79,6 @@ namespace System.Windows.Controls
 			}
 		}
 
-		public void Pause()
-		{
-			if (this.CurrentState == MediaElementState.Playing)
-			{
-				this.SetState(MediaElementState.Paused);
-			}
-		}
-
 		public void Stop()
 		{
 			this._playAsked = false;

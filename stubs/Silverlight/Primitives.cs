@@ -37,13 +37,6 @@ namespace System.Windows
 		Justify
 	}
 
-	/// <summary>Whether text wraps.</summary>
-	public enum TextWrapping
-	{
-		Wrap,
-		NoWrap
-	}
-
 	/// <summary>Unit of a grid length.</summary>
 	public enum GridUnitType
 	{
@@ -223,9 +216,7 @@ namespace System.Windows
 	/// <summary>The named font weights.</summary>
 	public static class FontWeights
 	{
-		public static FontWeight Light => new FontWeight(300);
 		public static FontWeight Normal => new FontWeight(400);
-		public static FontWeight SemiBold => new FontWeight(600);
 		public static FontWeight Bold => new FontWeight(700);
 	}
 
