@@ -51,12 +51,14 @@ namespace CubeTest
         {
             Header.Children.Clear();
             Items.Children.Clear();
+            Header.RowDefinitions.Clear();
+            Header.ColumnDefinitions.Clear();
+            Items.RowDefinitions.Clear();
+            Items.ColumnDefinitions.Clear();
             _currentCell = 0;
 
             AddHeader();
 
-            // Column definitions are added on every non-empty build and are never cleared, so
-            // repeated builds keep adding columns to Items.
             if (scores.Count > 0)
             {
                 Items.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50) });
@@ -76,8 +78,7 @@ namespace CubeTest
 
         public void AddHeader()
         {
-            // Header rows and columns are added each call and never cleared, so calling this again
-            // keeps growing the header grid.
+            // Header rows and columns are added each call; Build clears them first.
             Header.RowDefinitions.Add(new RowDefinition { Height = new GridLength(20) });
             Header.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50) });
             Header.ColumnDefinitions.Add(new ColumnDefinition());

@@ -601,7 +601,6 @@ namespace CubeTest
                     if ((bool)t)
                         enabled = true;
                 }
-                enabled = true;
                 bt.IsEnabled = enabled;
                 lsi.SetEnabledState(enabled);
             }
@@ -647,7 +646,8 @@ namespace CubeTest
         {
             _gameMusicState = MusicState.FadingOut;
             _fadeoutTimer = 100;
-            ElementFrontMusic.Volume = _defaultVolume;
+            if (Common.IsMusicEnabled)
+                ElementFrontMusic.Volume = _defaultVolume;
             Common.PlayMusic(ElementFrontMusic);
             levelBrief.Visibility = Visibility.Collapsed;
             _world.ResetCamera();

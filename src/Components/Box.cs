@@ -149,6 +149,7 @@ namespace CubeTest.Components
 						this._movementValue3 = -this._movementValue3;
 						this._movementValue5 = -this._movementValue5;
 					}
+					this._movementValue3 += this._movementValue5 * duration;
 					// Up and down never runs the physics step, so gravity and collisions are
 					// ignored and only the derived matrices are refreshed.
 					this.Body.CalculateDerivedData();

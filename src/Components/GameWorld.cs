@@ -1059,8 +1059,7 @@ namespace CubeTest.Components
         }
 
         /// <summary>
-        /// Creates a new group but always fills _groups[0]. This matches only when the list was
-        /// empty beforehand, as it is on every level that calls this.
+        /// Creates a new group and fills it with every box that can sleep.
         /// </summary>
         private void AddAllToGroup()
         {
@@ -1074,7 +1073,7 @@ namespace CubeTest.Components
                 // not hold the group's average motion up.
                 if (cube.Body.CanSleep)
                 {
-                    _groups[0].Add(cube.Body);
+                    group.Add(cube.Body);
                 }
             }
         }
@@ -1330,11 +1329,6 @@ namespace CubeTest.Components
                 double simCycle = 0.005;
                 for(int i = 0; i < 24; i++)
                 {
-                    // This indexes _cubes[1] on every level, so every level must add at least two
-                    // boxes before Update runs. The body is forced asleep at the start of each
-                    // sub-step.
-                    _cubes[1].Body.SetAwake(false);
-
                     UpdateObjects(simCycle);
                     GenerateContacts(simCycle);
                     Resolver.ResolveContacts(cData, simCycle);
@@ -1769,13 +1763,13 @@ namespace CubeTest.Components
                 {
                     distance = Common.GetDistanceBetweenPoints(cube.Body.Position, cube.StartPosition);
 
-                    // DistanceTravelled collects every move, even those of 2 units or less, and
-                    // MoveComplete's target count reads this running total.
-                    cube.DistanceTravelled += distance;
                     totalBonus += cube.Revolutions * 200;
                     cube.Revolutions = 0;
                     if (distance > 2)
                     {
+                        // DistanceTravelled collects each scored move, and MoveComplete's target
+                        // count reads this running total.
+                        cube.DistanceTravelled += distance;
                         double points = cube.Value * 1000 * (distance * 0.03);
                         totalPoints += (int)points;
 
@@ -1971,8 +1965,8 @@ namespace CubeTest.Components
                  IntersectionTests.SphereAndHalfSpace(_projectiles[i], cp, cData);
 
                  // The loop runs backwards and breaks after a pickup because removing the
-                 // projectile changes _projectiles. After the break, index i may point at the next
-                 // projectile.
+                 // projectile changes _projectiles; i steps back so the next projectile, now at
+                 // index i, is still tested.
                  for (int j = _spheres.Count - 1; j >= 0; j--)
                  {
                      // A projectile that touches a power-up collects it and disappears instead of
@@ -1987,6 +1981,7 @@ namespace CubeTest.Components
                                  PowerupPickedup(power);
                                  _gameModels.Children.Remove(_projectiles[i].Child);
                                  _projectiles.Remove(_projectiles[i]);
+                                 i--;
                                  break;
                              }
                          }

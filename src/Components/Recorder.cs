@@ -120,9 +120,8 @@ namespace CubeTest.Components
 
 						Position += Direction;
 
-						// Playback stops on reaching index 0 too, so the first entry is applied in
-						// forward play but not in reverse.
-						if (Position <= 0 || Position >= _recording.Count)
+						// Playback stops after the first entry in reverse or the last one forward.
+						if (Position < 0 || Position >= _recording.Count)
 						{
 							Stop();
 							return;

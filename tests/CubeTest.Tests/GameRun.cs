@@ -86,10 +86,19 @@ namespace CubeTest.Tests
 		}
 
 		/// <summary>
+		/// Marks the level before this one completed, as playing it would.
+		/// </summary>
+		public static void Unlock(int level)
+		{
+			StorageHandler.Set("LevelSelect_" + (level - 1), true);
+		}
+
+		/// <summary>
 		/// Picks the level from the level select and closes its briefing with Begin.
 		/// </summary>
 		public void Begin(int level)
 		{
+			Unlock(level);
 			this.Click("startGame");
 			Plugin.Frames(30);
 			this.Click("LevelSelect_" + level);

@@ -56,7 +56,8 @@ namespace CubeTest.Tests
 				Plugin.Frames(30);
 				Assert.True(run.Shows("levelSelect"));
 				Assert.Equal(1, run.Find<UIElement>("levelSelect").Opacity);
-				Assert.True(run.Find<Button>("LevelSelect_15").IsEnabled);
+				Assert.True(run.Find<Button>("LevelSelect_1").IsEnabled);
+				Assert.False(run.Find<Button>("LevelSelect_2").IsEnabled);
 
 				run.Click("LevelSelect_16");
 				Assert.False(run.Shows("levelSelect"));
@@ -69,6 +70,8 @@ namespace CubeTest.Tests
 		{
 			using (GameRun run = new GameRun())
 			{
+				GameRun.Unlock(5);
+				GameRun.Unlock(2);
 				run.Click("startGame");
 				Plugin.Frames(30);
 				run.Click("LevelSelect_5");
@@ -160,6 +163,14 @@ namespace CubeTest.Tests
 				Assert.Equal("x4", run.Text("remainingShots"));
 				Assert.Equal("images/ball2.png", ((BitmapImage)run.Find<Image>("currentWeapon").Source).UriSource.ToString());
 			}
+			using (GameRun run = new GameRun())
+			{
+				// The ball knocks the crate it hits out of the stack, the level's second box too.
+				run.Begin(5);
+				Vector3 start = new Vector3(run.Cubes[1].Body.Position);
+				run.PressAt(0, 18, -10);
+				Assert.True(GameRun.FramesUntil(() => Common.GetDistanceBetweenPoints(run.Cubes[1].Body.Position, start) > 4, 300));
+			}
 		}
 
 		[Fact]
@@ -234,6 +245,7 @@ namespace CubeTest.Tests
 			{
 				Dictionary<HighscoreType, List<Highscore>> lists = (Dictionary<HighscoreType, List<Highscore>>)GameRun.Field(run.Page, "_highscores");
 				Assert.True(Plugin.WaitUntil(() => lists.Count == 3 && lists[HighscoreType.LevelBest].Count == 15 && lists[HighscoreType.UserBest].Count == 15, TimeSpan.FromSeconds(10)));
+				GameRun.Unlock(2);
 				run.Click("startGame");
 				run.Click("LevelSelect_2");
 				Assert.Equal("002500", run.Text("levelBest"));

@@ -119,6 +119,21 @@ namespace CubeTest.Tests
 			Assert.Equal(1440, body.AccumulatedRotation.Y, 0);
 		}
 
+		[Fact]
+		public void UpAndDownBlockSpeedsUpByItsSpeedChangeAndTurnsAtItsBounds()
+		{
+			Box block = ObjectFactory.CreateStoneBlock(new Vector3(5, 96, 0), 8);
+			block.SetMovementUpDown(96, 103, 2, 1);
+			block.Integrate(1);
+			Assert.Equal(98, block.Body.Position.Y, 6);
+			block.Integrate(1);
+			Assert.Equal(101, block.Body.Position.Y, 6);
+			block.Integrate(1);
+			block.Integrate(1);
+			Assert.Equal(100, block.Body.Position.Y, 6);
+			Assert.Equal(5, block.Body.Position.X);
+		}
+
 		private static RigidBody Body(Vector3 position, double mass)
 		{
 			RigidBody body = new RigidBody { Position = position, Mass = mass, Acceleration = new Vector3(0, Common.Gravity, 0) };

@@ -60,6 +60,12 @@ namespace CubeTest.Tests
 				Assert.Equal(((SolidColorBrush)borders[0].Background).Color, ((SolidColorBrush)borders[6].Background).Color);
 				Assert.Equal(1, Grid.GetRow(borders[3]));
 				Assert.True(cells.IndexOf(borders[0]) < cells.IndexOf(texts[0]));
+
+				// New scores rebuild the table from its first row.
+				table.Build(scores.Take(2).ToList());
+				Grid items = (Grid)table.FindName("Items");
+				Assert.Equal(2, items.RowDefinitions.Count);
+				Assert.Equal(0, Grid.GetRow((FrameworkElement)items.Children[0]));
 			}
 		}
 
@@ -167,6 +173,9 @@ namespace CubeTest.Tests
 			Assert.True(recorder.IsPlaying);
 			recorder.Update();
 			Assert.Equal(1, box.Transformation.OffsetX);
+			Assert.False(finished);
+			recorder.Update();
+			Assert.Equal(0, box.Transformation.OffsetX);
 			Assert.True(finished);
 			Assert.False(recorder.IsPlaying);
 		}
