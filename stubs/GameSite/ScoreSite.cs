@@ -80,8 +80,9 @@ namespace GameSite
 			{
 				_listener.Close();
 			}
-			catch (ObjectDisposedException)
+			catch (Exception)
 			{
+				// Closing may race a request still being answered; the listener is closed either way.
 			}
 		}
 

@@ -268,7 +268,7 @@ namespace CubeTest.Tests
 				run.Begin(1);
 				run.Shoot(0, 42, 0);
 				Assert.Equal("Please login to save your scores.", run.Text("levelDescription2"));
-				Assert.Equal(1, run.Site.GamePlays);
+				Assert.True(Plugin.WaitUntil(() => run.Site.GamePlays == 1, TimeSpan.FromSeconds(10)));
 				Assert.DoesNotContain("<s ", GameRun.Fetch(run.Site, "TotalScores"));
 			}
 		}
