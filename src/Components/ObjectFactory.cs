@@ -37,20 +37,20 @@ namespace CubeTest.Components
 		{
 			FaceTexture[] textures = new FaceTexture[6] { texture, texture, texture, texture, texture, texture };
 			Box retVal = ObjectFactory.Create(position, size, size, size, textures);
-			(retVal as CollisionPrimitive).Body.Mass = mass;
+			retVal.Body.Mass = mass;
 			Matrix3 iTensor = new Matrix3();
-			iTensor.SetBlockInertiaTensor(retVal.HalfSize, (retVal as CollisionPrimitive).Body.Mass);
-			(retVal as CollisionPrimitive).Body.SetInertiaTensor(iTensor);
+			iTensor.SetBlockInertiaTensor(retVal.HalfSize, retVal.Body.Mass);
+			retVal.Body.SetInertiaTensor(iTensor);
 			return retVal;
 		}
 		public static Box CreateHammer(Vector3 position, double size, FaceTexture texture)
 		{
 			FaceTexture[] textures = new FaceTexture[6] { texture, texture, texture, texture, texture, texture };
 			Box retVal = ObjectFactory.Create(position, size, size, size, textures);
-			(retVal as CollisionPrimitive).Body.Mass = 10;
+			retVal.Body.Mass = 10;
 			Matrix3 iTensor = new Matrix3();
-			iTensor.SetBlockInertiaTensor(retVal.HalfSize, (retVal as CollisionPrimitive).Body.Mass);
-			(retVal as CollisionPrimitive).Body.SetInertiaTensor(iTensor);
+			iTensor.SetBlockInertiaTensor(retVal.HalfSize, retVal.Body.Mass);
+			retVal.Body.SetInertiaTensor(iTensor);
 			return retVal;
 		}
 		/// <summary>
@@ -61,11 +61,11 @@ namespace CubeTest.Components
 		{
 			FaceTexture[] textures = new FaceTexture[6] { TextureFactory.StoneBlock, TextureFactory.StoneBlock, TextureFactory.StoneBlock, TextureFactory.StoneBlock, TextureFactory.StoneBlockTop, TextureFactory.StoneBlockTop };
 			Box retVal = ObjectFactory.Create(position, size, size, size, textures);
-			(retVal as CollisionPrimitive).Body.Mass = 1000;
+			retVal.Body.Mass = 1000;
 			retVal.IgnoreCamera = true;
 			Matrix3 iTensor = new Matrix3();
-			iTensor.SetBlockInertiaTensor(retVal.HalfSize, (retVal as CollisionPrimitive).Body.Mass);
-			(retVal as CollisionPrimitive).Body.SetInertiaTensor(iTensor);
+			iTensor.SetBlockInertiaTensor(retVal.HalfSize, retVal.Body.Mass);
+			retVal.Body.SetInertiaTensor(iTensor);
 			return retVal;
 		}
 		/// <summary>
@@ -100,14 +100,14 @@ namespace CubeTest.Components
 		{
 			Sphere retVal = new Sphere();
 			CreateSphere(retVal, position, 1, TextureFactory.CannonBall);
-			(retVal as CollisionPrimitive).Body.Mass = 40;
+			retVal.Body.Mass = 40;
 			return retVal;
 		}
 		public static Sphere CreatePlasmaFire(Vector3 position)
 		{
 			Sphere retVal = new Sphere();
 			CreateSphere(retVal, position, 1, TextureFactory.PlasmaBall);
-			(retVal as CollisionPrimitive).Body.Mass = 60;
+			retVal.Body.Mass = 60;
 			return retVal;
 		}
 		#endregion
