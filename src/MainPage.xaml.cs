@@ -174,9 +174,8 @@ namespace CubeTest
             }
             else
             {
-                int i = 0;
                 List<Highscore> hs = _highscores[HighscoreType.LevelBest];
-                i = _levelNo - 1;
+                int i = _levelNo - 1;
 
                 levelBest.Text = hs[i].Score.ToString().PadLeft(6, '0');
                 levelBestBy.Text = hs[i].Username;
@@ -579,7 +578,7 @@ namespace CubeTest
         private void UpdateLevelSelectButtons()
         {
             LevelSelectItem lsi;
-            var t = (object)null;
+            object t = null;
             bool enabled = false;
             int levelNo = 0;
             foreach (Button bt in levelSelectButtons.Children)
@@ -587,8 +586,7 @@ namespace CubeTest
                 levelNo = int.Parse(bt.Name.Replace("LevelSelect_", ""));
                 if (levelNo > 15)
                     continue;
-                int levelLookup = levelNo;
-                levelLookup--;
+                int levelLookup = levelNo - 1;
                 if (levelLookup < 1)
                     t = true;
                 else
@@ -924,7 +922,7 @@ namespace CubeTest
         void menuFullSize_Click(object sender, EventArgs e)
         {
             Application.Current.Host.Content.IsFullScreen = true;
-            Common.PlayClickSound(); ;
+            Common.PlayClickSound();
             UpdateMenuIcons();
         }
 

@@ -2085,32 +2085,28 @@ namespace CubeTest.Components
                 }
 
                 int revolution = cube.Revolutions;
-                // The subtraction changes only a local copy when Vector3 is a value type, so
-                // Revolutions counting depends on how Body.AccumulatedRotation behaves.
+                // A whole turn is taken off the body's own AccumulatedRotation, so each turn counts
+                // once.
                 if (cube.Body.AccumulatedRotation.Y > revoltionRounding)
                 {
-                    Vector3 rotation = cube.Body.AccumulatedRotation;
-                    rotation.Y = rotation.Y - revoltionRounding;
+                    cube.Body.AccumulatedRotation.Y -= revoltionRounding;
                     cube.Revolutions++;
                     
                 }
                 else if (cube.Body.AccumulatedRotation.Y < -revoltionRounding)
                 {
-                    Vector3 rotation = cube.Body.AccumulatedRotation;
-                    rotation.Y = rotation.Y + revoltionRounding;
+                    cube.Body.AccumulatedRotation.Y += revoltionRounding;
                     cube.Revolutions++;
                 }
 
                 if (cube.Body.AccumulatedRotation.X > revoltionRounding)
                 {
-                    Vector3 rotation = cube.Body.AccumulatedRotation;
-                    rotation.X = rotation.X - revoltionRounding;
+                    cube.Body.AccumulatedRotation.X -= revoltionRounding;
                     cube.Revolutions++;
                 }
                 else if (cube.Body.AccumulatedRotation.X < -revoltionRounding)
                 {
-                    Vector3 rotation = cube.Body.AccumulatedRotation;
-                    rotation.X = rotation.X + revoltionRounding;
+                    cube.Body.AccumulatedRotation.X += revoltionRounding;
                     cube.Revolutions++;
                 }
 
