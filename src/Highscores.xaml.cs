@@ -16,7 +16,7 @@ namespace CubeTest
         private SolidColorBrush _rowBackground = null;
         private SolidColorBrush _altRowBackground = null;
         private SolidColorBrush _headerForeground = null;
-        private SolidColorBrush _RowForeground = null;
+        private SolidColorBrush _rowForeground = null;
         private SolidColorBrush _selectedForeground = null;
         /// <summary>
         /// Counts every cell created since the last Build; Build resets it to zero.
@@ -33,7 +33,7 @@ namespace CubeTest
             _rowBackground = new SolidColorBrush(Color.FromArgb(255, 211, 209, 206));
             _altRowBackground = new SolidColorBrush(Color.FromArgb(255, 233, 229, 225));
             _headerForeground = new SolidColorBrush(Color.FromArgb(255, 64, 64, 64));
-            _RowForeground = new SolidColorBrush(Color.FromArgb(255, 32, 32, 32));
+            _rowForeground = new SolidColorBrush(Color.FromArgb(255, 32, 32, 32));
             _selectedForeground = new SolidColorBrush(Color.FromArgb(255, 225, 83, 83));
             
             Built = false;

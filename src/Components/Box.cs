@@ -180,56 +180,56 @@ namespace CubeTest.Components
 			// screen positions.
 			if(this.Visibility == Visibility.Collapsed)
 			{
-				foreach (Face i in this.Children)
+				foreach (Face face in this.Children)
 				{
-					i.TransformedPoints[0] = MatrixUtility.TransformTo2D(i.TransformedVertices[0] * this.Transformation, Stage.Camera.View * Stage.Camera.Projection, Stage.Dimensions);
+					face.TransformedPoints[0] = MatrixUtility.TransformTo2D(face.TransformedVertices[0] * this.Transformation, Stage.Camera.View * Stage.Camera.Projection, Stage.Dimensions);
 				}
 			}
 			else
 			{
 				// Faces get darker past depth 70; at OffsetZ 80 the factor is 1 + 10 × 0.1 = 2.
-				double d2 = 1;
+				double depthFactor = 1;
 				if(this.Transformation.OffsetZ > 70)
 				{
-					d2 = 1 + ((this.Transformation.OffsetZ - 70) * 0.1);
+					depthFactor = 1 + ((this.Transformation.OffsetZ - 70) * 0.1);
 				}
-				foreach (Face i in this.Children)
+				foreach (Face face in this.Children)
 				{
-					Matrix3D t = i.Transformation * this.Transformation;
+					Matrix3D t = face.Transformation * this.Transformation;
 					Matrix3D m = Matrix3DFactory.CreateViewportProjection(t, Stage.Camera.View, Stage.Camera.Projection, Stage.Camera.Viewport);
-					(i.Projection as Matrix3DProjection).ProjectionMatrix = m;
-					i.TransformedPoints[0] = MatrixUtility.TransformTo2D(i.TransformedVertices[0] * this.Transformation, Stage.Camera.View * Stage.Camera.Projection, Stage.Dimensions);
+					(face.Projection as Matrix3DProjection).ProjectionMatrix = m;
+					face.TransformedPoints[0] = MatrixUtility.TransformTo2D(face.TransformedVertices[0] * this.Transformation, Stage.Camera.View * Stage.Camera.Projection, Stage.Dimensions);
 					
 					Vector3 dir = new Vector3(t.OffsetX, t.OffsetY, t.OffsetZ);
 					dir.Subtract(Stage.Camera.Translation);
 					dir.Normalize();
-					i.TransformedNormal = MatrixUtility.TransformNormal(i.Normal, this.Body.Orientation);
-					double dot = Vector3.DotProduct(dir, i.TransformedNormal);
+					face.TransformedNormal = MatrixUtility.TransformNormal(face.Normal, this.Body.Orientation);
+					double dot = Vector3.DotProduct(dir, face.TransformedNormal);
 					// Upward normals give light shading and downward ones dark; a top face with
-					// normal (0,1,0) gives (−0.75 × 0.5 + 0.5) × d2 = 0.125 × d2.
-					double opacity = (((i.TransformedNormal.Y * -0.75) + (i.TransformedNormal.Z * 0.25)) * 0.5 + 0.5) * d2;
+					// normal (0,1,0) gives (−0.75 × 0.5 + 0.5) × depthFactor = 0.125 × depthFactor.
+					double opacity = (((face.TransformedNormal.Y * -0.75) + (face.TransformedNormal.Z * 0.25)) * 0.5 + 0.5) * depthFactor;
 					if(opacity > 0.9)
 					{
 						opacity = 0.9;
 					}
 
 					// Rounding to two places avoids setting a new value for tiny changes.
-					i.ShadowOpacity = Math.Round(opacity, 2);
+					face.ShadowOpacity = Math.Round(opacity, 2);
 
 					// Nearer faces get a higher z-order, and boxes lower in Y are pushed further
 					// forward by the multiplier.
-					int z = (int)(-((i.TransformedPoints[0].Z * 10) - (this.Transformation.OffsetY * Common.ZIndexYMultipler)));
-					Canvas.SetZIndex(i, z);
+					int z = (int)(-((face.TransformedPoints[0].Z * 10) - (this.Transformation.OffsetY * Common.ZIndexYMultipler)));
+					Canvas.SetZIndex(face, z);
 
 					// A face pointing away from the camera has a positive dot product with the
 					// view direction and is hidden.
 					if(dot > 0)
 					{
-						i.SetVisibility(Visibility.Collapsed);
+						face.SetVisibility(Visibility.Collapsed);
 					}
 					else
 					{
-						i.SetVisibility(Visibility.Visible);
+						face.SetVisibility(Visibility.Visible);
 					}
 				}
 				this.Initialized = true;
