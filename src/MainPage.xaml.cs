@@ -499,10 +499,10 @@ namespace CubeTest
         {
             Common.PlayClickSound();
             RecordGamePlay();
-            Button o = (Button)sender;
-            string n = o.Name.Replace("LevelSelect_", "");
+            Button button = (Button)sender;
+            string levelText = button.Name.Replace("LevelSelect_", "");
 
-            _levelNo = int.Parse(n);
+            _levelNo = int.Parse(levelText);
             if (_levelNo > 15)
             {
                 levelSelect.Visibility = Visibility.Collapsed;
@@ -578,7 +578,7 @@ namespace CubeTest
         private void UpdateLevelSelectButtons()
         {
             LevelSelectItem lsi;
-            object t = null;
+            object previousCompleted = null;
             bool enabled = false;
             int levelNo = 0;
             foreach (Button bt in levelSelectButtons.Children)
@@ -588,15 +588,15 @@ namespace CubeTest
                     continue;
                 int levelLookup = levelNo - 1;
                 if (levelLookup < 1)
-                    t = true;
+                    previousCompleted = true;
                 else
-                    t = StorageHandler.Get("LevelSelect_" + levelLookup.ToString());
+                    previousCompleted = StorageHandler.Get("LevelSelect_" + levelLookup.ToString());
                 lsi = (LevelSelectItem)bt.Content;
 
                 enabled = false;
-                if (t != null)
+                if (previousCompleted != null)
                 {
-                    if ((bool)t)
+                    if ((bool)previousCompleted)
                         enabled = true;
                 }
                 bt.IsEnabled = enabled;

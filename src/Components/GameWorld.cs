@@ -1452,9 +1452,9 @@ namespace CubeTest.Components
         /// </summary>
         private void MoveComplete()
         {
-            bool isLastShotCheck = false;
-            int canvasFull = 0;
-            int countNum = 0;
+            bool isLevelComplete = false;
+            int markersFilled = 0;
+            int targetsMoved = 0;
 
             if (!_gameOver)
             {
@@ -1467,7 +1467,7 @@ namespace CubeTest.Components
                 {
                     if (cube.DistanceTravelled > cube.HalfSize.X * 2)
                     {
-                        countNum++;
+                        targetsMoved++;
                     }
                 }
             }
@@ -1485,7 +1485,7 @@ namespace CubeTest.Components
                     if (IsBoxInsidePosition(_cubes[9], _misc[0].X, _misc[0].Z, 40, 40))
                     {
                         SetBoxInsideFaceSuccess(_misc[0]);
-                        isLastShotCheck = true;
+                        isLevelComplete = true;
                     }
 
                     break;
@@ -1494,25 +1494,25 @@ namespace CubeTest.Components
                     if (IsBoxInsidePosition(_cubes[9], _misc[0].X, _misc[0].Z, 20, 20))
                     {
                         SetBoxInsideFaceSuccess(_misc[0]);
-                        canvasFull++;
+                        markersFilled++;
                     }
 
                     if (IsBoxInsidePosition(_cubes[10], _misc[1].X, _misc[1].Z, 20, 20))
                     {
                         SetBoxInsideFaceSuccess(_misc[1]);
-                        canvasFull++;
+                        markersFilled++;
                     }
 
-                    if (canvasFull >= 2)
+                    if (markersFilled >= 2)
                     {
-                        isLastShotCheck = true;
+                        isLevelComplete = true;
                     }
                     
                     break;
                 case 3:
-                    if (countNum >= 4)
+                    if (targetsMoved >= 4)
                     {
-                        isLastShotCheck = true;
+                        isLevelComplete = true;
                     }
                     break;
                 case 4:
@@ -1520,7 +1520,7 @@ namespace CubeTest.Components
                     if (IsBoxInsidePosition(_cubes[6], _misc[0].X, _misc[0].Z, 20, 20))
                     {
                         SetBoxInsideFaceSuccess(_misc[0]);
-                        isLastShotCheck = true;
+                        isLevelComplete = true;
                     }
                     
                     break;
@@ -1528,7 +1528,7 @@ namespace CubeTest.Components
                     if (IsBoxInsidePosition(_cubes[3], _misc[0].X, _misc[0].Z, 20, 20))
                     {
                         SetBoxInsideFaceSuccess(_misc[0]);
-                        isLastShotCheck = true;
+                        isLevelComplete = true;
                     }
                     break;
                 case 6:
@@ -1542,7 +1542,7 @@ namespace CubeTest.Components
                         {
                             if (_cubes[7].Body.Position.Y >= 11.5 && _cubes[8].Body.Position.Z >= 4)
                             {
-                                isLastShotCheck = true;
+                                isLevelComplete = true;
                             }
                         }
                     }
@@ -1555,7 +1555,7 @@ namespace CubeTest.Components
                     if (IsBoxInsidePosition(_cubes[6], _misc[0].X, _misc[0].Z, 30, 30))
                     {
                         SetBoxInsideFaceSuccess(_misc[0]);
-                        canvasFull++;
+                        markersFilled++;
                     }
 
                    
@@ -1563,26 +1563,26 @@ namespace CubeTest.Components
                     if (IsBoxInsidePosition(_cubes[9], _misc[1].X, _misc[1].Z, 30, 30))
                     {
                         SetBoxInsideFaceSuccess(_misc[1]);
-                        canvasFull++;
+                        markersFilled++;
                     }
 
-                    if (canvasFull >= 2)
+                    if (markersFilled >= 2)
                     {
-                        isLastShotCheck = true;
+                        isLevelComplete = true;
                     }
                     break;
                 case 8:
                     if (IsBoxInsidePosition(_cubes[3], _misc[0].X, _misc[0].Z, 20, 20))
                     {
                         SetBoxInsideFaceSuccess(_misc[0]);
-                        isLastShotCheck = true;
+                        isLevelComplete = true;
                     }
                     break;
                 case 9:
                     if (IsBoxInsidePosition(_cubes[5], _misc[0].X, _misc[0].Z, 30, 30))
                     {
                         SetBoxInsideFaceSuccess(_misc[0]);
-                        isLastShotCheck = true;
+                        isLevelComplete = true;
                     }
                     break;
                 case 10:
@@ -1590,7 +1590,7 @@ namespace CubeTest.Components
                     if (IsBoxInsidePosition(_cubes[8], _misc[0].X, _misc[0].Z, 40, 40) && IsBoxInsidePosition(_cubes[9], _misc[0].X, _misc[0].Z, 40, 40))
                     {
                         SetBoxInsideFaceSuccess(_misc[0]);
-                        isLastShotCheck = true;
+                        isLevelComplete = true;
                     }
                     break;
                
@@ -1599,7 +1599,7 @@ namespace CubeTest.Components
                     if (IsBoxInsidePosition(_cubes[13], _misc[0].X, _misc[0].Z, 20, 20))
                     {
                         SetBoxInsideFaceSuccess(_misc[0]);
-                        isLastShotCheck = true;
+                        isLevelComplete = true;
                     }
 
                     break;
@@ -1610,14 +1610,14 @@ namespace CubeTest.Components
                     if (_cubes[2].Body.Position.Z > 58)
                     {
                         SetBoxBeyondLineSuccess(_misc[0]);
-                        isLastShotCheck = true;
+                        isLevelComplete = true;
                     }
                     break;
                 case 13:
 
                     if (_revolutionCount >= 5)
                     {
-                        isLastShotCheck = true;
+                        isLevelComplete = true;
                     }
 
                     break;
@@ -1628,7 +1628,7 @@ namespace CubeTest.Components
                     // required as well as the score threshold.
                     if (Common.Shots == 0 && Common.Score >= 38000)
                     {
-                        isLastShotCheck = true;
+                        isLevelComplete = true;
                     }
 
                     break;
@@ -1637,13 +1637,13 @@ namespace CubeTest.Components
 
                     if (Common.Shots == 0 && Common.Score >= 90000)
                     {
-                        isLastShotCheck = true;
+                        isLevelComplete = true;
                     }
 
                     break;
             }
 
-            if (isLastShotCheck)
+            if (isLevelComplete)
             {
                 _gameOver = true;
                 this.LevelComplete(this, EventArgs.Empty);
